@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Brimerel.Selteren.Licensing.LicenseViewer
+{
+	public partial class App : Application
+	{
+	}
+}
