@@ -379,7 +379,9 @@ namespace Brimerel.Selteren.Licensing.LicenseViewer
 					}
 				}
 			} else if (RadioButtonLicenseFile.IsChecked ?? false) {
-				using (LicenseFile file = new LicenseFile (TextBoxSourceName.Text)) {
+				// Not a using block: the linked file keeps watching until Unlink disposes it.
+				LicenseFile file = new LicenseFile (TextBoxSourceName.Text);
+				{
 					// Only Unchanged and Initial are checked here. Every other result is linked
 					// and left for DumpBunch to report.
 					switch (file.Source.Check(DateTime.Now)) {
