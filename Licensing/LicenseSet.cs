@@ -91,7 +91,6 @@ namespace Brimerel.Selteren.Licensing
 			String							key;
 			Dictionary<String, String>		fields = ReadFields(line, out kind);
 
-			keyNumber = 0;
 			if ((fields != null) && (kind == "authority") && fields.TryGetValue("key", out key) && Int32.TryParse(key, NumberStyles.None, CultureInfo.InvariantCulture, out keyNumber)
 				&& ReadCommon(fields, true, out licenseStrings, out timeout, out maintainer, out version, out family)) {
 				return true;
