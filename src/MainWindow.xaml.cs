@@ -345,7 +345,9 @@ namespace Brimerel.Selteren.Licensing.LicenseViewer
 		{
 			// A null IsChecked counts as unchecked.
 			if (RadioButtonLicenseLine.IsChecked ?? false) {
-				using (LicenseBox box = new LicenseBox (TextBoxSourceName.Text)) {
+				// Not a using block: the linked box stays usable until Unlink disposes it.
+				LicenseBox box = new LicenseBox (TextBoxSourceName.Text);
+				{
 					IList<LicenseSet> licenses = box.Licenses;
 
 					if (licenses.Count == 0) {
@@ -428,7 +430,9 @@ namespace Brimerel.Selteren.Licensing.LicenseViewer
 					return;
 				}
 
-				using (LicenseAssembly file = new LicenseAssembly (assembly)) {
+				// Not a using block: the linked assembly stays usable until Unlink disposes it.
+				LicenseAssembly file = new LicenseAssembly (assembly);
+				{
 					if (file.Licenses.Count == 0) {
 						file.Dispose();
 						FillContentWithWarning(Path.GetFileName(TextBoxSourceName.Text) + ": " + Environment.NewLine + "The assembly does not contain licenses.");
