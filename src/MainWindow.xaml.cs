@@ -367,11 +367,11 @@ namespace Brimerel.Selteren.Licensing.LicenseViewer
 						List<String>		    licenseStrings;
 						DateTime			    timeout;
 						String				    maintainer;
-						String					veresion;
+						String					version;
 						String					family;
 
-						if (LicenseSet.CheckAuthority (TextBoxSourceName.Text, out keyNumber, out licenseStrings, out timeout, out maintainer, out veresion, out family)) {
-							DumpAuthority (keyNumber, licenseStrings, timeout, maintainer, veresion, family);
+						if (LicenseSet.CheckAuthority (TextBoxSourceName.Text, out keyNumber, out licenseStrings, out timeout, out maintainer, out version, out family)) {
+							DumpAuthority (keyNumber, licenseStrings, timeout, maintainer, version, family);
 						} else {
 							FillContentWithWarning("This line is not a valid license." + Environment.NewLine + Environment.NewLine + "Is the source type correct?");
 						}
