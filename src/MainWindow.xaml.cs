@@ -456,15 +456,15 @@ namespace Brimerel.Selteren.Licensing.LicenseViewer
 		private SourceKind AnalyzeDragSource (IDataObject data, out bool byFileDrop)
 		{
 			try {
-				String []		formats = data.GetData(DataFormats.FileDrop, true) as String[];
+				String []		files = data.GetData(DataFormats.FileDrop, true) as String[];
 
-				if (formats != null) {
+				if (files != null) {
 					byFileDrop = true;
 
-					if (formats.Length != 1) {
+					if (files.Length != 1) {
 						return SourceKind.Invalid;
 					}
-					return AnalyzeDragSourceFilename (formats[0]);
+					return AnalyzeDragSourceFilename (files[0]);
 				} else {
 					byFileDrop = false;
 
